@@ -1,0 +1,124 @@
+using System.Windows;
+using JsonLogViewer.Windows;
+using Serilog;
+
+namespace JsonLogViewer.Windows;
+
+public partial class App : Application
+{
+    /// <summary>
+    /// Resolved when App is constructed, so logging works before OnStartup runs.
+    /// </summary>
+    private readonly ILogger _logger = ServiceLocator.Current.Get<ILogger>().ForContext<App>();
+
+    protected override void OnStartup(StartupEventArgs e)
+    {
+        base.OnStartup(e);
+        // Handlers are registered before the main window is created, so failures during its
+        // construction are logged too.
+        SetupExceptionHandlers();
+
+        MainWindow = ServiceLocator.Current.Get<MainWindow>();
+        MainWindow.Show();
+        // Closing the main window ends the application even if the About window is still open.
+        ShutdownMode = ShutdownMode.OnMainWindowClose;
+    }
+
+    private void SetupExceptionHandlers()
+    {
+        AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
+        TaskScheduler.UnobservedTaskException += TaskSchedulerOnUnobservedTaskException;
+    }
+
+    private void TaskSchedulerOnUnobservedTaskException(object? sender, UnobservedTaskExceptionEventArgs e)
+    {
+        // Any unobserved task exception is logged and then shuts the application down.
+        _logger.Error(e.Exception, "Unhandled exception while executing task: {event}", e);
+        Shutdown();
+    }
+
+    private void CurrentDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs e)
+    {
+        if (e.ExceptionObject is Exception exception)
+        {
+            _logger.Error(exception, "Unhandled exception in current app domain: {event}", e);
+        }
+
+        Shutdown();
+    }
+
+
+    /// <summary>
+    /// Writes 100 entries at each of six levels in random order, 600 in all, to produce a sample
+    /// log.
+    /// </summary>
+    private void GenerateDebugLogFile()
+    {
+        int numberOfDebug = 100;
+        int numberOfVerbose = 100;
+        int numberOfInfo = 100;
+        int numberOfWarning = 100;
+        int numberOfError = 100;
+        int numberOfFatal = 100;
+
+        int Sum()
+        {
+            return numberOfDebug +
+                   numberOfVerbose +
+                   numberOfInfo +
+                   numberOfWarning +
+                   numberOfError +
+                   numberOfFatal;
+        }
+
+        // Seeded from the current Unix time in seconds, so runs started in different seconds give
+        // different orders.
+        var random = new Random(Convert.ToInt32(DateTimeOffset.UtcNow
+            .Subtract(new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.Zero)).TotalSeconds));
+        while (Sum() > 0)
+        {
+            var index = random.Next(6);
+            switch (index)
+            {
+                // When a level's count is used up, another index is drawn; the loop ends once all
+                // six counts reach zero.
+                case 0 when numberOfDebug == 0:
+                    continue;
+                case 0:
+                    _logger.Debug("Test Debug statement {variable}", "Debug");
+                    numberOfDebug--;
+                    break;
+                case 1 when numberOfVerbose == 0:
+                    continue;
+                case 1:
+                    _logger.Verbose("Test Verbose statement {variable}", "Verbose");
+                    numberOfVerbose--;
+                    break;
+                case 2 when numberOfInfo == 0:
+                    continue;
+                case 2:
+                    _logger.Information("Test Information statement {variable}", "Information");
+                    numberOfInfo--;
+                    break;
+                case 3 when numberOfWarning == 0:
+                    continue;
+                case 3:
+                    _logger.Warning("Test Warning statement {variable}", "Warning");
+                    numberOfWarning--;
+                    break;
+                case 4 when numberOfError == 0:
+                    continue;
+                case 4:
+                    _logger.Error("Test Error statement {variable}", "Error");
+                    numberOfError--;
+                    break;
+                case 5 when numberOfFatal == 0:
+                    continue;
+                case 5:
+                    _logger.Fatal("Test Fatal statement {variable}", "Fatal");
+                    numberOfFatal--;
+                    break;
+            }
+        }
+    }
+}
