@@ -12,7 +12,7 @@ using Newtonsoft.Json.Linq;
 
 namespace JsonLogViewer;
 
-public class JTokenParser
+public partial class JTokenParser
 {
     public List<SelectedEntryTreeItem> Parse(JToken value)
     {

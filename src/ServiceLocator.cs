@@ -107,8 +107,8 @@ public class ServiceLocator
                         retainedFileCountLimit: 5)
                     .WriteTo.Sentry(o =>
                     {
-                        // A DSN is required.
-                        o.Dsn = "YOUR_SENTRY_DSN";
+                        // The DSN comes from the SENTRY_DSN setting; an empty one turns Sentry off.
+                        o.Dsn = Environment.GetEnvironmentVariable("SENTRY_DSN") ?? string.Empty;
                         o.Debug = true;
                         // Debug and above become Sentry breadcrumbs and Warning and above are sent
                         // as events; about one in ten traces, such as the LogStreamer Init

@@ -4,50 +4,8 @@ using Serilog;
 
 namespace JsonLogViewer.Windows;
 
-public partial class App : Application
+public partial class App
 {
-    /// <summary>
-    /// Resolved when App is constructed, so logging works before OnStartup runs.
-    /// </summary>
-    private readonly ILogger _logger = ServiceLocator.Current.Get<ILogger>().ForContext<App>();
-
-    protected override void OnStartup(StartupEventArgs e)
-    {
-        base.OnStartup(e);
-        // Handlers are registered before the main window is created, so failures during its
-        // construction are logged too.
-        SetupExceptionHandlers();
-
-        MainWindow = ServiceLocator.Current.Get<MainWindow>();
-        MainWindow.Show();
-        // Closing the main window ends the application even if the About window is still open.
-        ShutdownMode = ShutdownMode.OnMainWindowClose;
-    }
-
-    private void SetupExceptionHandlers()
-    {
-        AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
-        TaskScheduler.UnobservedTaskException += TaskSchedulerOnUnobservedTaskException;
-    }
-
-    private void TaskSchedulerOnUnobservedTaskException(object? sender, UnobservedTaskExceptionEventArgs e)
-    {
-        // Any unobserved task exception is logged and then shuts the application down.
-        _logger.Error(e.Exception, "Unhandled exception while executing task: {event}", e);
-        Shutdown();
-    }
-
-    private void CurrentDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs e)
-    {
-        if (e.ExceptionObject is Exception exception)
-        {
-            _logger.Error(exception, "Unhandled exception in current app domain: {event}", e);
-        }
-
-        Shutdown();
-    }
-
-
     /// <summary>
     /// Writes 100 entries at each of six levels in random order, 600 in all, to produce a sample
     /// log.

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using JsonLogViewer.Data;
 using JsonLogViewer.Windows;
+using Microsoft.EntityFrameworkCore;
 using Serilog;
 
 namespace JsonLogViewer.Windows;

@@ -491,6 +491,12 @@ public partial class MainWindow
     }
 
     /// <summary>
+    /// The first descendant of type T in the order FindVisualChildren walks, or null.
+    /// </summary>
+    private static T? FindVisualChild<T>(DependencyObject depObj) where T : DependencyObject =>
+        FindVisualChildren<T>(depObj).FirstOrDefault();
+
+    /// <summary>
     /// Depth-first recursive walk that yields each descendant of type T before that descendant's
     /// own children. The children of a match are searched too. A null input yields nothing.
     /// </summary>
