@@ -47,6 +47,10 @@ public class LogStreamer : IDisposable
     /// poll.
     /// </summary>
     private bool _shouldFireEndReached = true;
+    /// <summary>
+    /// The start of a line the loop has read without its newline yet.
+    /// </summary>
+    private string _partialLine = string.Empty;
 
     public LogStreamer(JsonLogLineParser jsonLogLineParser, ILogger log)
     {
@@ -111,9 +115,14 @@ public class LogStreamer : IDisposable
         {
             var line = await _reader.ReadLineAsync();
             // Null at end of file or a blank line ends the initial read; anything after it is left
-            // to the loop, which continues from the same position.
+            // to the loop, which continues from the same position. A blank line still counts.
             if (string.IsNullOrEmpty(line))
             {
+                if (line != null)
+                {
+                    Interlocked.Increment(ref _lineCount);
+                }
+
                 break;
             }
 
@@ -154,7 +163,23 @@ public class LogStreamer : IDisposable
 
             // If Start runs before Init, there is no reader and the loop idles as if at end of
             // file.
-            var line = _reader != null ? await _reader.ReadLineAsync() : string.Empty;
+            var line = _reader != null ? await _reader.ReadLineAsync() : null;
+            if (line != null)
+            {
+                // Text the writer flushed before its newline is held back and joined to the rest
+                // of the line. A blank line is skipped but still counts.
+                line = _partialLine + line;
+                _partialLine = IsLineCutOff() ? line : string.Empty;
+                if (_partialLine.Length > 0)
+                {
+                    line = null;
+                }
+                else if (line.Length == 0)
+                {
+                    Interlocked.Increment(ref _lineCount);
+                }
+            }
+
             if (string.IsNullOrEmpty(line))
             {
                 if (_shouldFireEndReached)
@@ -176,5 +201,25 @@ public class LogStreamer : IDisposable
                 NewLogEntry?.Invoke(this, item);
             }
         }
+    }
+
+    /// <summary>
+    /// True when the line just read ends at the end of the data written so far and not at a
+    /// newline, that is when the writer has flushed only part of it.
+    /// </summary>
+    private bool IsLineCutOff()
+    {
+        var position = _fs.Position;
+        // Data still buffered after the line means the reader stopped at a newline.
+        if (!_reader.EndOfStream && _fs.Position == position)
+        {
+            return false;
+        }
+
+        var current = _fs.Position;
+        _fs.Seek(position - 1, SeekOrigin.Begin);
+        var lastByte = _fs.ReadByte();
+        _fs.Seek(current, SeekOrigin.Begin);
+        return lastByte != '\n' && lastByte != '\r';
     }
 }

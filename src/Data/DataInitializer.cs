@@ -1,6 +1,6 @@
 /*
- * Creates the database and its tables where they are missing. App blocks the UI thread on the
- * returned Task, so the work is done synchronously and the Task is already complete.
+ * Creates the database and its tables where they are missing. App awaits it before it shows the
+ * main window.
  */
 namespace JsonLogViewer.Data;
 
@@ -13,9 +13,8 @@ public class DataInitializer
         _dataContext = dataContext;
     }
 
-    public Task Initialize()
+    public async Task Initialize()
     {
-        _dataContext.Database.EnsureCreated();
-        return Task.CompletedTask;
+        await _dataContext.Database.EnsureCreatedAsync();
     }
 }

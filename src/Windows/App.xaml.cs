@@ -18,13 +18,13 @@ public partial class App
     private readonly ILogger _logger = ServiceLocator.Current.Get<ILogger>().ForContext<App>();
     private readonly DataInitializer _dataInitializer = ServiceLocator.Current.Get<DataInitializer>();
 
-    protected override void OnStartup(StartupEventArgs e)
+    protected override async void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);
         SetupExceptionHandlers();
         
         // Let's give the database initializer a chance to run before showing the main window.
-        AsyncStartup().Wait();
+        await AsyncStartup();
     }
 
     protected override void OnExit(ExitEventArgs e)
@@ -56,7 +56,8 @@ public partial class App
     private void TaskSchedulerOnUnobservedTaskException(object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs e)
     {
         _logger.Error(e.Exception, "Unhandled exception while executing task: {event}", e);
-        Shutdown();
+        // Raised on the finalizer thread, and Shutdown must run on the UI thread.
+        Dispatcher.Invoke(() => Shutdown());
     }
 
     private void CurrentDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs e)
@@ -66,6 +67,7 @@ public partial class App
             _logger.Error(ex, "Unhandled exception in current app domain: {event}", e);
         }
 
-        Shutdown();
+        // The exception may come from any thread, and Shutdown must run on the UI thread.
+        Dispatcher.Invoke(() => Shutdown());
     }
 }

@@ -130,12 +130,14 @@ public partial class MainWindow
     /// <summary>
     /// Following stops and the current streamer is disposed before the dialog is shown. Cancelling
     /// therefore leaves no file open, with the views and title cleared. The open button stays
-    /// disabled until the load completes or the dialog is cancelled.
+    /// disabled until the load completes or the dialog is cancelled, and the start button until
+    /// the initial read of a new file is ready.
     /// </summary>
     private void OnOpen(object s, RoutedEventArgs e)
     {
         _log.Information("Event: {eventName}", nameof(OnOpen));
         OpenDialogBtn.IsEnabled = false;
+        StartBtn.IsEnabled = false;
         if (_isStreaming)
         {
             // Only the flag and the caption are reset here. The streamer itself is stopped by
@@ -197,16 +199,31 @@ public partial class MainWindow
             // re-enable inside this task.
             Task.Run(async () =>
             {
-                await _logStreamer.Init(_currentFilepath);
-                await Dispatcher.Invoke(async () =>
+                try
                 {
-                    await _viewModel.OnOpen(filepath);
-                    UpdateTitle();
-                    OpenDialogBtn.IsEnabled = true;
-                    // Runs after loading, so the sizing uses the column widths for the new
-                    // content.
-                    ResizeLogStreamToContent();
-                });
+                    await _logStreamer.Init(_currentFilepath);
+                    await Dispatcher.Invoke(async () =>
+                    {
+                        await _viewModel.OnOpen(filepath);
+                        UpdateTitle();
+                        OpenDialogBtn.IsEnabled = true;
+                        // Runs after loading, so the sizing uses the column widths for the new
+                        // content.
+                        ResizeLogStreamToContent();
+                    });
+                }
+                catch (Exception ex)
+                {
+                    // A file that can't be read, e.g. one that is locked, ends the load with the
+                    // error shown, and another file can be opened.
+                    _log.Error(ex, "Could not open {filepath}", filepath);
+                    Dispatcher.Invoke(() =>
+                    {
+                        ProgressBar.IsIndeterminate = false;
+                        SetStatus($"Could not open the file: {ex.Message}");
+                        OpenDialogBtn.IsEnabled = true;
+                    });
+                }
             });
         }
     }
@@ -654,6 +671,7 @@ public partial class MainWindow
         }
 
         OpenDialogBtn.IsEnabled = false;
+        StartBtn.IsEnabled = false;
         if (_isStreaming)
         {
             _isStreaming = false;
