@@ -169,14 +169,18 @@ public class LogStreamer : IDisposable
                 // Text the writer flushed before its newline is held back and joined to the rest
                 // of the line. A blank line is skipped but still counts.
                 line = _partialLine + line;
-                _partialLine = IsLineCutOff() ? line : string.Empty;
-                if (_partialLine.Length > 0)
+                if (IsLineCutOff())
                 {
+                    _partialLine = line;
                     line = null;
                 }
-                else if (line.Length == 0)
+                else
                 {
-                    Interlocked.Increment(ref _lineCount);
+                    _partialLine = string.Empty;
+                    if (line.Length == 0)
+                    {
+                        Interlocked.Increment(ref _lineCount);
+                    }
                 }
             }
 
