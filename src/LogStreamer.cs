@@ -24,8 +24,8 @@ public class LogStreamer : IDisposable
     public event NewLogEntryEventHandler NewLogEntry;
     public delegate void InitialReadReadyEventHandler(object sender, List<LogStreamListItem> entries);
     public event InitialReadReadyEventHandler InitialReadReady;
-    public delegate void InitialInitialLineCountChangedEventHandler(object sender, long lineCount);
-    public event InitialInitialLineCountChangedEventHandler InitialLineCountChanged;
+    public delegate void InitialLineCountChangedEventHandler(object sender, long lineCount);
+    public event InitialLineCountChangedEventHandler InitialLineCountChanged;
     public delegate void LineCountChangedEventHandler(object sender, long lineCount);
     public event LineCountChangedEventHandler LineCountChanged;
     public event EventHandler EndReached;
@@ -102,7 +102,7 @@ public class LogStreamer : IDisposable
     /// <returns></returns>
     public async Task Init(string filepath)
     {
-        var t = SentrySdk.StartTransaction(nameof(LogStreamer) + "." + nameof(Init), "init");
+        var transaction = SentrySdk.StartTransaction(nameof(LogStreamer) + "." + nameof(Init), "init");
         _log.Information(nameof(Init));
         var stopwatch = new Stopwatch();
         stopwatch.Start();
@@ -148,7 +148,7 @@ public class LogStreamer : IDisposable
         
         InitialReadReady?.Invoke(this, bufferList);
         EndReached?.Invoke(this, EventArgs.Empty);
-        t.Finish();
+        transaction.Finish();
     }
 
     private async Task ReadLines()
