@@ -53,16 +53,16 @@ public class ServiceLocator
 
             x.AddSingleton(provider =>
             {
-                var connectionString = provider.GetService<ConnectionStringUtil>();
+                var connectionStringUtil = provider.GetService<ConnectionStringUtil>();
                 // GetService returns null rather than throwing when a type cannot be resolved, so
                 // these checks turn that into an explicit failure when the service is first built.
-                if (connectionString is null)
+                if (connectionStringUtil is null)
                 {
                     throw new Exception("unable to instantiate ConnectionStringUtil");
                 }
 
                 var optionsBuilder = new DbContextOptionsBuilder<DataContext>();
-                optionsBuilder.UseApplicationServiceProvider(provider).UseSqlite(connectionString.Create());
+                optionsBuilder.UseApplicationServiceProvider(provider).UseSqlite(connectionStringUtil.Create());
                 return optionsBuilder;
             });
 

@@ -103,8 +103,7 @@ public partial class MainWindow
     private IEnumerable<LogStreamListItem> GetFilteredLogStream()
     {
         var searchTermValue = SearchTerm.Text;
-        object? selectedItem = LevelFilter.SelectedItem;
-        if (selectedItem is not LevelFilterItem levelFilter || levelFilter.Level == "All")
+        if (LevelFilter.SelectedItem is not LevelFilterItem levelFilter || levelFilter.Level == "All")
         {
             return string.IsNullOrEmpty(searchTermValue)
                 ? LogStreamSource
@@ -133,7 +132,7 @@ public partial class MainWindow
     /// disabled until the load completes or the dialog is cancelled, and the start button until
     /// the initial read of a new file is ready.
     /// </summary>
-    private void OnOpen(object s, RoutedEventArgs e)
+    private void OnOpen(object sender, RoutedEventArgs e)
     {
         _log.Information("Event: {eventName}", nameof(OnOpen));
         OpenDialogBtn.IsEnabled = false;
@@ -171,8 +170,7 @@ public partial class MainWindow
         LevelFilter.SelectedItem = LevelFilterSource.FirstOrDefault();
 
         // Read and display existing logs
-        var filepath = openFileDialog.FileName;
-        OnOpen(filepath);
+        OnOpen(openFileDialog.FileName);
     }
 
     /// <summary>
@@ -285,7 +283,7 @@ public partial class MainWindow
     /// <summary>
     /// Toggles between pausing and starting the current streamer, then refreshes the title suffix.
     /// </summary>
-    private void OnStart(object s, RoutedEventArgs e)
+    private void OnStart(object sender, RoutedEventArgs e)
     {
         _log.Information("Event: {eventName}", nameof(OnStart));
         if (_isStreaming)
@@ -486,7 +484,7 @@ public partial class MainWindow
     /// Only a non-null selection updates the details view. Clearing on deselect is done in the
     /// click handler.
     /// </summary>
-    private void OnLogStreamSelectionChanged(object s, SelectionChangedEventArgs e)
+    private void OnLogStreamSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         LogStreamListItem? listItem = GetSelectedEntry();
         if (listItem != null)
@@ -546,8 +544,7 @@ public partial class MainWindow
     private void OnFilterChanged(object? sender, SelectionChangedEventArgs? e)
     {
         FilteredLogStreamSource.Clear();
-        var filteredLogStream = GetFilteredLogStream();
-        FilteredLogStreamSource.AddRange(filteredLogStream);
+        FilteredLogStreamSource.AddRange(GetFilteredLogStream());
         UpdateLoadedLines();
     }
 
@@ -572,10 +569,10 @@ public partial class MainWindow
     /// </summary>
     private void ResizeLogStreamToContent()
     {
-        var contentColumnsWith = LineColumn.ActualWidth + TimestampColumn.ActualWidth +
-                                 LevelColumn.ActualWidth +
-                                 MessageColumn.ActualWidth + 30;
-        var maxWidth = contentColumnsWith > 650 ? 650 : contentColumnsWith;
+        var contentColumnsWidth = LineColumn.ActualWidth + TimestampColumn.ActualWidth +
+                                  LevelColumn.ActualWidth +
+                                  MessageColumn.ActualWidth + 30;
+        var maxWidth = contentColumnsWidth > 650 ? 650 : contentColumnsWidth;
         LogStreamColumnDefinition.Width = new GridLength(maxWidth);
     }
 
@@ -612,8 +609,7 @@ public partial class MainWindow
     private void DoSearch(object sender, RoutedEventArgs e)
     {
         FilteredLogStreamSource.Clear();
-        IEnumerable<LogStreamListItem> filteredLogStream = GetFilteredLogStream();
-        FilteredLogStreamSource.AddRange(filteredLogStream);
+        FilteredLogStreamSource.AddRange(GetFilteredLogStream());
         UpdateLoadedLines();
     }
 
@@ -690,7 +686,6 @@ public partial class MainWindow
         LevelFilter.SelectedItem = LevelFilterSource.FirstOrDefault();
 
         // Read and display existing logs
-        var filepath = fileHistoryEntry.Path;
-        OnOpen(filepath);
+        OnOpen(fileHistoryEntry.Path);
     }
 }
