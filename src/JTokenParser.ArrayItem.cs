@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using JsonLogViewer.Models;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace JsonLogViewer;

@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using JsonLogViewer.Models;
 using Newtonsoft.Json.Linq;
@@ -28,7 +29,7 @@ public partial class JTokenParser
                 return ((JArray)value).Select((token, index) => new SelectedEntryTreeItem()
                 {
                     Value = index.ToString(),
-                    Items = new System.Collections.ObjectModel.ObservableCollection<SelectedEntryTreeItem>(Parse(token))
+                    Items = new ObservableCollection<SelectedEntryTreeItem>(Parse(token))
                 }).ToList();
             case JTokenType.Property:
                 var property = (JProperty)value;
@@ -37,7 +38,7 @@ public partial class JTokenParser
                     new SelectedEntryTreeItem()
                     {
                         Value = property.Name,
-                        Items = new System.Collections.ObjectModel.ObservableCollection<SelectedEntryTreeItem>(Parse(property.Value)),
+                        Items = new ObservableCollection<SelectedEntryTreeItem>(Parse(property.Value)),
                     }
                 };
             default:

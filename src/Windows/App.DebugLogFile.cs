@@ -1,5 +1,3 @@
-using System.Windows;
-using JsonLogViewer.Windows;
 using Serilog;
 
 namespace JsonLogViewer.Windows;
@@ -32,7 +30,7 @@ public partial class App
         // Seeded from the current Unix time in seconds, so runs started in different seconds give
         // different orders.
         var random = new Random(Convert.ToInt32(DateTimeOffset.UtcNow
-            .Subtract(new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.Zero)).TotalSeconds));
+            .Subtract(DateTimeOffset.UnixEpoch).TotalSeconds));
         while (Sum() > 0)
         {
             var index = random.Next(6);

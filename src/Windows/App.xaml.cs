@@ -7,7 +7,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using JsonLogViewer.Data;
-using JsonLogViewer.Windows;
 using Microsoft.EntityFrameworkCore;
 using Serilog;
 
@@ -53,7 +52,7 @@ public partial class App
     /// <summary>
     /// Raised when a faulted task is finalized and its exception was never observed.
     /// </summary>
-    private void TaskSchedulerOnUnobservedTaskException(object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs e)
+    private void TaskSchedulerOnUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
     {
         _logger.Error(e.Exception, "Unhandled exception while executing task: {event}", e);
         // Raised on the finalizer thread, and Shutdown must run on the UI thread.
